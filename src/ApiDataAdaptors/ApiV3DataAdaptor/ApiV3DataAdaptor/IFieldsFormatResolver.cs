@@ -1,0 +1,9 @@
+using Bloomberg.Util;
+
+namespace ApiV3DataAdaptor
+{
+    public interface IFieldsFormatResolver
+    {
+        IFieldFormatter Resolve(Field field);
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Diagnostics;
+using Bloomberg.Util;
+
+namespace ApiV3DataAdaptor.Metering
+{
+	public class BuildInfo
+	{
+		private const string RTD_SERVER = "bbrtd.dll";
+		private const string ACTIVEX = "activex";
+		private const string OFFICE_TOOLS = "Office Tools";
+		private const string OT_VERSION = "OTVersion";
+		private const string SEPARATOR = "\\";
+		private const string DEFUALT_VERSION = "1.0.0";
+
+		public static string OfficeToolsVersion
+		{
+			get 
+			{
+				object otVersion = null;
+				using (IRegistryKey blpRegistryRoot = BaseRegistryKey.GetBlpRegistryRoot())
+				{
+					otVersion = blpRegistryRoot.OpenKey(OFFICE_TOOLS, false).GetValue(OT_VERSION);
+				}
+		    	return (otVersion != null) ? otVersion.ToString() : DEFUALT_VERSION; 
+			}
+		}
+
+		public static string RtdServerVersion 
+		{
+			get
+			{				
+				string dllDirectory = Path.GetDirectoryName(MethodBase.GetCurrentMethod().DeclaringType.Module.FullyQualifiedName);
+				string rtdServerPath = dllDirectory.Substring(0, dllDirectory.LastIndexOf(SEPARATOR)) + SEPARATOR + ACTIVEX + SEPARATOR + RTD_SERVER;
+
+				if (File.Exists(rtdServerPath))
+				{							
+					return FileVersionInfo.GetVersionInfo(rtdServerPath).FileVersion.Replace(",", ".").Replace(" ", String.Empty);
+				}
+
+				return DEFUALT_VERSION;
+			}
+		}
+	}
+}
