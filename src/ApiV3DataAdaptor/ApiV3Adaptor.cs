@@ -435,12 +435,12 @@ namespace ApiV3DataAdaptor
                     case Event.EventType.PARTIAL_RESPONSE:
                     {
                         response = requestType.CreateResponse(eventObj, _session);
-                        keepProcessingEvents = false;
                         break;
                     }
                     case Event.EventType.RESPONSE:
                     {
                         response = requestType.CreateResponse(eventObj, _session);
+                        keepProcessingEvents = false;
                         break;
                     }
                     case Event.EventType.REQUEST_STATUS:
