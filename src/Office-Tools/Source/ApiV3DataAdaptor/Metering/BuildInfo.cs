@@ -12,7 +12,7 @@ namespace ApiV3DataAdaptor.Metering
 		private const string ACTIVEX = "activex";
 		private const string OFFICE_TOOLS = "Office Tools";
 		private const string OT_VERSION = "OTVersion";
-		private const string SEPARATOR = "\\";
+		private static readonly string SEPARATOR = Path.DirectorySeparatorChar.ToString();
 		private const string DEFUALT_VERSION = "1.0.0";
 
 		public static string OfficeToolsVersion
