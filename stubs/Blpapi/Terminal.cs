@@ -68,18 +68,11 @@ namespace Bloomberglp.Blpapi
                 return new[] { new Event(Event.EventType.SUBSCRIPTION_STATUS, new Message("SubscriptionFailure", subscription.CorrelationID, topic, new JObject { { "reason", reason } })) };
             }
 
-            JObject values = new JObject();
+            JObject values = Pick(Get(security, "fields"), subscription.Fields);
             if (isStudy)
             {
                 JArray points = Get(Get(security, "studies"), subscription.Fields[0]) as JArray;
-                values = (points == null ? null : points.Last as JObject) ?? values;
-            }
-            else
-            {
-                foreach (string field in subscription.Fields.Where(field => Get(Get(security, "fields"), field) != null))
-                {
-                    values[field] = Get(Get(security, "fields"), field);
-                }
+                values = (points == null ? null : points.Last as JObject) ?? new JObject();
             }
             return new[]
             {
@@ -91,47 +84,20 @@ namespace Bloomberglp.Blpapi
         private JObject ReferenceData(Element request, string name, int index)
         {
             JObject security = Get(_data, name) as JObject;
-            JObject fieldData = new JObject();
-            JObject entry = new JObject { { "security", name }, { "sequenceNumber", index }, { "fieldData", fieldData }, { "fieldExceptions", new JArray() } };
-            if (security == null)
-            {
-                entry.Add("securityError", Error("Unknown/Invalid security: " + name));
-                return entry;
-            }
-
             List<string> fields = request.GetElement("fields").Strings().ToList();
-            foreach (string field in fields.Where(field => Get(Get(security, "fields"), field) != null))
-            {
-                fieldData[field] = Get(Get(security, "fields"), field);
-            }
-            entry["fieldExceptions"] = new JArray(fields.Where(field => !fieldData.ContainsKey(field)).Select(FieldException));
-            return entry;
+            JObject fieldData = Pick(Get(security, "fields"), fields);
+            JArray exceptions = new JArray(fields.Where(field => security != null && !fieldData.ContainsKey(field)).Select(FieldException));
+            return WithError(security, name, new JObject { { "security", name }, { "sequenceNumber", index }, { "fieldData", fieldData }, { "fieldExceptions", exceptions } });
         }
 
         private JObject HistoricalData(Element request, string name, int index)
         {
             JObject security = Get(_data, name) as JObject;
-            JArray points = new JArray();
-            JObject entry = new JObject { { "security", name }, { "sequenceNumber", index }, { "fieldExceptions", new JArray() }, { "fieldData", points } };
-            if (security == null)
-            {
-                entry.Add("securityError", Error("Unknown/Invalid security: " + name));
-                return entry;
-            }
-
             List<string> fields = request.GetElement("fields").Strings().ToList();
             List<JObject> history = (Get(security, "history") ?? new JArray()).OfType<JObject>().ToList();
-            foreach (JObject point in history.Where(point => InRange(point, Day(request, "startDate"), Day(request, "endDate"))))
-            {
-                JObject values = new JObject { { "date", Get(point, "date") } };
-                foreach (string field in fields.Where(field => Get(point, field) != null))
-                {
-                    values[field] = Get(point, field);
-                }
-                points.Add(values);
-            }
-            entry["fieldExceptions"] = new JArray(fields.Where(field => history.All(point => Get(point, field) == null)).Select(FieldException));
-            return entry;
+            JArray exceptions = new JArray(fields.Where(field => security != null && history.All(point => Get(point, field) == null)).Select(FieldException));
+            JArray points = new JArray(history.Where(point => InRange(point, Day(request, "startDate"), Day(request, "endDate"))).Select(point => Pick(point, new[] { "date" }.Concat(fields))));
+            return WithError(security, name, new JObject { { "security", name }, { "sequenceNumber", index }, { "fieldExceptions", exceptions }, { "fieldData", points } });
         }
 
         private JObject StudyData(Element request)
@@ -161,6 +127,31 @@ namespace Bloomberglp.Blpapi
                 end = range.GetElement("intraday").GetElement("endDate").GetValueAsDate().ToSystemDateTime();
             }
             return new JObject { { "studyData", new JArray(points.OfType<JObject>().Where(point => InRange(point, start, end))) } };
+        }
+
+        /// <summary>
+        /// Adds the securityError of a security that the file lacks.
+        /// </summary>
+        private static JObject WithError(JObject security, string name, JObject entry)
+        {
+            if (security == null)
+            {
+                entry.Add("securityError", Error("Unknown/Invalid security: " + name));
+            }
+            return entry;
+        }
+
+        /// <summary>
+        /// The values that the holder has of those named, under the names asked for.
+        /// </summary>
+        private static JObject Pick(JToken holder, IEnumerable<string> names)
+        {
+            JObject picked = new JObject();
+            foreach (string name in names.Where(name => Get(holder, name) != null))
+            {
+                picked[name] = Get(holder, name);
+            }
+            return picked;
         }
 
         private static JObject Error(string message)
