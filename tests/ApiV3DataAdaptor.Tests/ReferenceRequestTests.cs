@@ -62,10 +62,10 @@ namespace ApiV3DataAdaptor.Tests
             Assert.Equal(new[] { "Payment Date", "Coupon" }, alone.Columns);
             Assert.Equal(2, alone.Rows.Count);
             Assert.All(alone.Rows.SelectMany(row => row), cell => Assert.IsType<RowDataValue>(cell));
-            Assert.Equal(new[] { new DateTime(2024, 12, 1).ToShortDateString(), "2.75" }, alone.Rows[1].Select(cell => cell.ToString()));
+            Assert.Equal(new[] { new DateTime(2024, 12, 1).ToShortDateString(), "2.75" }, Standin.Texts(alone.Rows[1]));
             Assert.Equal(1, ((RowDataValue)alone.Rows[1][1]).RowIndex);
             List<object[]> bulkRows = Assert.IsType<List<object[]>>(beside.Rows[1][1]);
-            Assert.Equal(new[] { new DateTime(2024, 6, 1).ToShortDateString(), "2.5" }, bulkRows[0].Select(cell => cell.ToString()));
+            Assert.Equal(new[] { new DateTime(2024, 6, 1).ToShortDateString(), "2.5" }, Standin.Texts(bulkRows[0]));
             Assert.Equal("142.5", beside.Rows[0][1]);
         }
 

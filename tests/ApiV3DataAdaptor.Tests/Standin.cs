@@ -27,6 +27,11 @@ namespace ApiV3DataAdaptor.Tests
             return mnemonics.Select(mnemonic => new TField { DynamicMnemonic = mnemonic, DynamicDisplayLabel = mnemonic + " label" }).ToList();
         }
 
+        public static string[] Texts(object[] row)
+        {
+            return row.Select(cell => cell.ToString()).ToArray();
+        }
+
         public static List<SecurityAdaptor> Securities(params string[] names)
         {
             return names.Select(name => new SecurityAdaptor(new TSimpleSecurity { name = name, displayLabel = name + " label" }, null, null)).ToList();

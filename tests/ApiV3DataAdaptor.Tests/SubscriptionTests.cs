@@ -95,7 +95,7 @@ namespace ApiV3DataAdaptor.Tests
                         return;
                     }
                     _response = e.Response;
-                    _rows.Add(e.Response.Rows.Select(row => row.Select(cell => cell.ToString()).ToArray()).ToArray());
+                    _rows.Add(e.Response.Rows.Select(Standin.Texts).ToArray());
                     _cells.Add(((List<CellTopic>)e.Response.State).Select(cell => cell.row + "," + cell.col + "," + cell.value).ToArray());
                     if (_rows.Count == updates)
                     {

@@ -24,8 +24,8 @@ namespace ApiV3DataAdaptor.Tests
             IApiV3Response response = new ApiV3Adaptor().SendRequest(new TechnicalAnalysisRequest(), arguments);
 
             Assert.Equal(new[] { "date name", "SMAVG name", "UPPER name" }, response.Columns);
-            Assert.Equal(new[] { new DateTime(2024, 1, 2).ToShortDateString(), 139.2.ToString("0.00"), "-" }, Texts(response.Rows[0]));
-            Assert.Equal(new[] { new DateTime(2024, 1, 3).ToShortDateString(), "N.A", 150.ToString("0.00") }, Texts(response.Rows[1]));
+            Assert.Equal(new[] { new DateTime(2024, 1, 2).ToShortDateString(), 139.2.ToString("0.00"), "-" }, Standin.Texts(response.Rows[0]));
+            Assert.Equal(new[] { new DateTime(2024, 1, 3).ToShortDateString(), "N.A", 150.ToString("0.00") }, Standin.Texts(response.Rows[1]));
             Assert.Equal(2, response.Rows.Count);
         }
 
@@ -75,7 +75,7 @@ namespace ApiV3DataAdaptor.Tests
 
             Assert.IsType<ErrorResponse>(error);
             Assert.Equal(new[] { "date name", "SMAVG name" }, error.Columns);
-            Assert.Equal(new[] { "Error - No data available" }, Texts(error.Rows.Single()));
+            Assert.Equal(new[] { "Error - No data available" }, Standin.Texts(error.Rows.Single()));
         }
 
         [Fact]
@@ -87,7 +87,7 @@ namespace ApiV3DataAdaptor.Tests
             {
                 adaptor.OnApiV3Response += (sender, e) =>
                 {
-                    rows.Add(Texts(e.Response.Rows[0]));
+                    rows.Add(Standin.Texts(e.Response.Rows[0]));
                     if (rows.Last()[1] != "N.A")
                     {
                         arrived.Set();
@@ -111,11 +111,6 @@ namespace ApiV3DataAdaptor.Tests
                     .Concat(new[] { new TTAOutputField { id = "SMAVG", name = "hidden", show = false } }).ToList(),
                 CustomFillValue = "-"
             };
-        }
-
-        private static string[] Texts(object[] row)
-        {
-            return row.Select(cell => cell.ToString()).ToArray();
         }
     }
 }
