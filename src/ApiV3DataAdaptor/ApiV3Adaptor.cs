@@ -126,7 +126,7 @@ namespace ApiV3DataAdaptor
         {
             lock (_locker)
             {
-                if (OnApiV3Response != null)
+                if (OnApiV3Response != null || response is ErrorResponse)
                 {
                     {
                         if (response is ErrorResponse)
@@ -254,7 +254,8 @@ namespace ApiV3DataAdaptor
                 }
 
                 requestedId = new CorrelationID(Guid.NewGuid());
-                _correlationID.Add(requestedId);
+                lock (_locker)
+                    _correlationID.Add(requestedId);
                 Request request = requestType.CreateRequest(_session, arguments, requestedId);
                 response = this.GetResponse(requestType, requestedId, request, null);
                 if (response != null)
@@ -267,6 +268,10 @@ namespace ApiV3DataAdaptor
             if (remainingCalls == 0)
             {
                 response = MergeSplitResponses(responses);
+            }
+            else
+            {
+                response = null;
             }
 
             return response;
@@ -341,7 +346,8 @@ namespace ApiV3DataAdaptor
                     return false;
                 }
                 cID = new CorrelationID(Guid.NewGuid());
-                _correlationID.Add(cID);
+                lock (_locker)
+                    _correlationID.Add(cID);
                 GetResponse(request, cID, dataRequest, tail);
 
                 return true;
@@ -658,8 +664,11 @@ namespace ApiV3DataAdaptor
                 cID = new CorrelationID(Guid.NewGuid());
             }
             
-            _subscriptions.AddRange(request.CorrelationIDs);
-            _subscriptionRequests.Add(request);
+            lock (_locker)
+            {
+                _subscriptions.AddRange(request.CorrelationIDs);
+                _subscriptionRequests.Add(request);
+            }
             request.Subscribe(_session);
         }
 
@@ -678,8 +687,11 @@ namespace ApiV3DataAdaptor
                 cID = new CorrelationID(Guid.NewGuid());
             }
 
-            _subscriptions.AddRange(request.CorrelationIDs);
-            _subscriptionRequests.Add(request);
+            lock (_locker)
+            {
+                _subscriptions.AddRange(request.CorrelationIDs);
+                _subscriptionRequests.Add(request);
+            }
             request.Subscribe(_session);
         }
 
@@ -780,7 +792,8 @@ namespace ApiV3DataAdaptor
                 }
 
                 requestId = new CorrelationID(Guid.NewGuid());
-                _correlationID.Add(requestId);
+                lock (_locker)
+                    _correlationID.Add(requestId);
                 request = requestType.CreateRequest(_session, arguments, requestId);
 
                 return this.GetResponse(requestType, requestId, request, null);
@@ -821,7 +834,8 @@ namespace ApiV3DataAdaptor
 
 
                 cId = new CorrelationID(Guid.NewGuid());
-                _correlationID.Add(cId);
+                lock (_locker)
+                    _correlationID.Add(cId);
 
                 request = requestType.CreateRequest(_session, arguments, cId);
 

@@ -32,6 +32,7 @@ namespace ApiV3DataAdaptor
         private IBulkFieldsFormatResolver _bulkFieldsTypeResolver;
         private bool _isAggregte;
         private bool _ignoreSecurityErrors;
+        private bool _hasBulkRows;
         public ReferenceRequest()
         {
             _fieldsFormatMapper = new Dictionary<string, IFieldFormatter>();
@@ -49,6 +50,7 @@ namespace ApiV3DataAdaptor
 
                 List<RequestOverride> overridesList = requestArguments.Overrides;
                 _responseArguments = new ReferenceResponseData(arguments.Securities, arguments.Fields, arguments.State);
+                _hasBulkRows = false;
 
                 Service service = session.GetService(_serviceUri);
                 Request request = service.CreateRequest(_requestName);
@@ -228,7 +230,7 @@ namespace ApiV3DataAdaptor
                                     }
 
                                     int fieldIndex = _responseArguments.Fields.IndexOf(field);
-                                    data = _responseArguments.Rows[fieldIndex];
+                                    data = _responseArguments.Rows.Count > fieldIndex ? _responseArguments.Rows[fieldIndex] : data;
 
                                     if (fieldIndex >= 0)
                                     {
@@ -237,9 +239,13 @@ namespace ApiV3DataAdaptor
                                         {
                                             if (_responseArguments.Fields.Count == 1)
                                             {
-                                                _responseArguments.Rows.Clear();
-                                                _responseArguments.Columns.Clear();
-                                                if (bulkValue.Count > 0 && bulkValue[0] != null)
+                                                if (!_hasBulkRows)
+                                                {
+                                                    _responseArguments.Rows.Clear();
+                                                    _responseArguments.Columns.Clear();
+                                                    _hasBulkRows = true;
+                                                }
+                                                if (bulkValue.Count > 0 && bulkValue[0] != null && _responseArguments.Columns.Count == 0)
                                                 {
                                                     for (int ij = 0; ij < bulkHeaders.Count; ij++)
                                                     {
@@ -274,7 +280,7 @@ namespace ApiV3DataAdaptor
                                 {
                                     int fieldIndex = _responseArguments.Fields.IndexOf(field);
 
-                                    if (fieldIndex >= 0 && _responseArguments.Rows.Count > fieldIndex)
+                                    if (fieldIndex >= 0 && _responseArguments.Rows.Count > fieldIndex && !_hasBulkRows)
                                     {
                                         data = _responseArguments.Rows[fieldIndex];
 

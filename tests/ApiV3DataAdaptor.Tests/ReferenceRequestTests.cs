@@ -58,6 +58,7 @@ namespace ApiV3DataAdaptor.Tests
         {
             IApiV3Response alone = new ApiV3Adaptor().SendRequest(new ReferenceRequest(), Arguments(false, "EXTENDED_CASH_FLOW"));
             IApiV3Response beside = new ApiV3Adaptor().SendRequest(new ReferenceRequest(), Arguments(false, "PX_LAST", "EXTENDED_CASH_FLOW"));
+            IApiV3Response several = new ApiV3Adaptor().SendRequest(new ReferenceRequest(), Arguments(true, "EXTENDED_CASH_FLOW", "AAPL US Equity", "IBM US Equity", "MSFT US Equity", "BAD Equity"));
 
             Assert.Equal(new[] { "Payment Date", "Coupon" }, alone.Columns);
             Assert.Equal(2, alone.Rows.Count);
@@ -67,6 +68,8 @@ namespace ApiV3DataAdaptor.Tests
             List<object[]> bulkRows = Assert.IsType<List<object[]>>(beside.Rows[1][1]);
             Assert.Equal(new[] { new DateTime(2024, 6, 1).ToShortDateString(), "2.5" }, Standin.Texts(bulkRows[0]));
             Assert.Equal("142.5", beside.Rows[0][1]);
+            Assert.Equal(new[] { "Payment Date", "Coupon" }, several.Columns);
+            Assert.Equal(new[] { "2.5", "2.75", "1.5" }, several.Rows.Select(row => row[1].ToString()));
         }
 
         [Fact]
@@ -137,6 +140,11 @@ namespace ApiV3DataAdaptor.Tests
             Assert.Equal(new[] { "IBM US Equity", "AAPL US Equity" }, list.Children.Select(child => child.Name));
             Assert.Equal("N.A", custom.DisplayLabel);
             Assert.Equal(new[] { "a", "b" }, custom.CustomTopicValues);
+
+            referenced.Name = "AAPL US Equity";
+            list.Name = "IBM US Equity";
+            Assert.Equal(new[] { "AAPL US Equity", "AAPL US Equity" }, new[] { referenced.Name, parameters[1].value });
+            Assert.Equal("IBM US Equity", list.Name);
         }
 
         private static ReferenceRequestArguments Arguments(bool ignoreSecurityErrors, params string[] fieldsThenSecurities)

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Bloomberglp.Blpapi;
 using ExpressData;
 using Xunit;
 
@@ -27,25 +30,39 @@ namespace ApiV3DataAdaptor.Tests
             Assert.Equal(new[] { new DateTime(2024, 1, 2).ToShortDateString(), 139.2.ToString("0.00"), "-" }, Standin.Texts(response.Rows[0]));
             Assert.Equal(new[] { new DateTime(2024, 1, 3).ToShortDateString(), "N.A", 150.ToString("0.00") }, Standin.Texts(response.Rows[1]));
             Assert.Equal(2, response.Rows.Count);
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                arguments.InputProperties[0].value = "2.5";
+                Request request = new TechnicalAnalysisRequest().CreateRequest(new Session(new SessionOptions(), null), arguments, new CorrelationID(1));
+                Assert.Equal("2.5", request.GetElement("studyAttributes").GetElement("smavgStudyAttributes").GetElementAsString("period"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
         public void IntradayStudyFillsTheGapsEveryInterval()
         {
             Func<int, string> minute = value => TimeZoneInfo.ConvertTimeFromUtc(new DateTime(2024, 1, 2, 14, value, 0), TimeZoneInfo.Local).ToString("s");
-            Func<NonTradingDayFillMethod, IApiV3Response> send = method =>
+            Func<NonTradingDayFillMethod, int, IApiV3Response> send = (method, interval) =>
             {
                 TechnicalAnalysisArguments arguments = Arguments("MSFT US Equity", TADataType.Intraday, "date", "SMAVG");
                 arguments.AbsoluteStartDate = minute(28);
                 arguments.AbsoluteEndDate = minute(35);
-                arguments.Interval = 1;
+                arguments.Interval = interval;
                 arguments.NonTradingDayFillOption = NonTradingDayFillOption.INCLUDE;
                 arguments.NonTradingDayFillMethod = method;
                 return new ApiV3Adaptor().SendRequest(new TechnicalAnalysisRequest(), arguments);
             };
 
-            IApiV3Response previous = send(NonTradingDayFillMethod.PREVIOUS_VALUE);
-            IApiV3Response custom = send(NonTradingDayFillMethod.NIL_VALUE);
+            IApiV3Response previous = send(NonTradingDayFillMethod.PREVIOUS_VALUE, 1);
+            IApiV3Response custom = send(NonTradingDayFillMethod.NIL_VALUE, 1);
+            Task<IApiV3Response> unsetInterval = Task.Run(() => send(NonTradingDayFillMethod.PREVIOUS_VALUE, 0));
 
             IEnumerable<string> times = Enumerable.Range(28, 7).Select(value => DateTime.Parse(minute(value))).Select(time => time.ToShortDateString() + " " + time.ToString("HH:mm"));
             Assert.Equal(times, previous.Rows.Select(row => row[0].ToString()));
@@ -53,6 +70,8 @@ namespace ApiV3DataAdaptor.Tests
             string second = 401.25.ToString("0.00");
             Assert.Equal(new[] { "-", "-", first, first, first, second, second }, previous.Rows.Select(row => row[1].ToString()));
             Assert.Equal(new[] { "-", "-", first, "-", "-", second, "-" }, custom.Rows.Select(row => row[1].ToString()));
+            Assert.True(unsetInterval.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { first, second }, unsetInterval.Result.Rows.Select(row => row[1].ToString()));
         }
 
         [Fact]

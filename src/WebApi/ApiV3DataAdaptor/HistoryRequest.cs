@@ -301,7 +301,7 @@ namespace ApiV3DataAdaptor
                                                                     }
                                                                     else
                                                                     {
-                                                                        row[1] = itemDate.Name.ToString().ToUpper().Trim();
+                                                                        row[0] = itemDate.Name.ToString().ToUpper().Trim();
                                                                         row[pointData + 1] = value;
                                                                         tempRows[itemDate.Name.ToString().ToUpper().Trim()] = row;
                                                                     }
@@ -348,7 +348,7 @@ namespace ApiV3DataAdaptor
                                                                 }
                                                                 else
                                                                 {
-                                                                    row[1] = loadedField.Mnemonic.ToUpper().Trim();
+                                                                    row[0] = loadedField.Mnemonic.ToUpper().Trim();
                                                                     row[pointData + 1] = "N.A";
                                                                     tempRows[loadedField.Mnemonic.ToUpper().Trim()] = row;
                                                                 }

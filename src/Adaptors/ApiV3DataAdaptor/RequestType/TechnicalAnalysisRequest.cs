@@ -340,7 +340,7 @@ namespace ApiV3DataAdaptor
                 double number;
                 if (double.TryParse(property.value, parseOptions, CultureInfo.InvariantCulture, out number))
                 {
-                    value = number.ToString();
+                    value = number.ToString(CultureInfo.InvariantCulture);
                 }
             }
             return value;
@@ -448,7 +448,7 @@ namespace ApiV3DataAdaptor
         private void FillIntradayGap(DateTime start, DateTime end, object[] previousRow)
         {
             DateTime traverseTime = start;
-            while (traverseTime < end)
+            while (traverseTime < end && _technicalAnalysisArguments.Interval > 0)
             {
                 int dataIndex = 0;
                 object[] dataItems = new object[_technicalAnalysisResponseData.Columns.Count];
@@ -551,6 +551,7 @@ namespace ApiV3DataAdaptor
             {
                 _technicalAnalysisResponseData.Rows.Clear();
             }
+            InitResponseColumns();
             _technicalAnalysisResponseData.Columns.Insert(0, string.Empty);
             object[] dataItems = new object[_technicalAnalysisResponseData.Columns.Count];
             dataItems[0] = new RowDataValue()

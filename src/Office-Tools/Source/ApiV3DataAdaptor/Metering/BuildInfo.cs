@@ -21,8 +21,9 @@ namespace ApiV3DataAdaptor.Metering
 			{
 				object otVersion = null;
 				using (IRegistryKey blpRegistryRoot = BaseRegistryKey.GetBlpRegistryRoot())
+				using (IRegistryKey officeTools = blpRegistryRoot.OpenKey(OFFICE_TOOLS, false))
 				{
-					otVersion = blpRegistryRoot.OpenKey(OFFICE_TOOLS, false).GetValue(OT_VERSION);
+					otVersion = officeTools.GetValue(OT_VERSION);
 				}
 		    	return (otVersion != null) ? otVersion.ToString() : DEFUALT_VERSION; 
 			}

@@ -285,7 +285,7 @@ namespace ApiV3DataAdaptor
 		public override int GetHashCode()
 		{
 			if (_state == null) return -1;
-			return this.State.GetHashCode();
+			return _state.ToString().ToLower().Trim().GetHashCode();
 		}
 	}
 }

@@ -94,7 +94,10 @@ namespace ApiV3DataAdaptor
         {
             get
             {
-                return new List<CorrelationID>(_reqeustManager.Keys);
+                lock (_locker)
+                {
+                    return new List<CorrelationID>(_reqeustManager.Keys);
+                }
             }
         }
 
@@ -102,7 +105,10 @@ namespace ApiV3DataAdaptor
         {
             get
             {
-                return new List<IApiV3Request>(_reqeustManager.Values);
+                lock (_locker)
+                {
+                    return new List<IApiV3Request>(_reqeustManager.Values);
+                }
             }
         }
     }

@@ -253,13 +253,14 @@ namespace ApiV3DataAdaptor
                 }
                 else // in the case of referenced security, we need to refer to found param. Value
                 {
-                    if (_parameters != null)
+                    if (_referencedSec != null && _parameters != null)
                     {
                         foreach (TParametersParameter param in _parameters)
                         {
                             if ((param.name == _referencedSec.useParameterRef) && (param.name.ToLower() != "securityformula"))
                             {
                                 param.value = value;
+                                _securityName = value;
                             }
                         }
                     }
