@@ -26,7 +26,7 @@ namespace ApiV3DataAdaptor
         /// </summary>
         private List<CorrelationID> _subscriptions = new List<CorrelationID>();
 
-        private List<CorrelationID> _correlationID = new List<CorrelationID>();
+        private List<CorrelationID> _correlationIDs = new List<CorrelationID>();
 
         /// <summary>
         /// This is the subscription request list
@@ -255,7 +255,7 @@ namespace ApiV3DataAdaptor
 
                 requestedId = new CorrelationID(Guid.NewGuid());
                 lock (_locker)
-                    _correlationID.Add(requestedId);
+                    _correlationIDs.Add(requestedId);
                 Request request = requestType.CreateRequest(_session, arguments, requestedId);
                 response = this.GetResponse(requestType, requestedId, request, null);
                 if (response != null)
@@ -347,7 +347,7 @@ namespace ApiV3DataAdaptor
                 }
                 cID = new CorrelationID(Guid.NewGuid());
                 lock (_locker)
-                    _correlationID.Add(cID);
+                    _correlationIDs.Add(cID);
                 GetResponse(request, cID, dataRequest, tail);
 
                 return true;
@@ -719,12 +719,12 @@ namespace ApiV3DataAdaptor
                     {
                         _session.Cancel(_subscriptions[i]);
                     }
-                    for (int i = 0; i < _correlationID.Count; i++)
+                    for (int i = 0; i < _correlationIDs.Count; i++)
                     {
-                        _session.Cancel(_correlationID[i]);
+                        _session.Cancel(_correlationIDs[i]);
                     }
                     _subscriptions.Clear();
-                    _correlationID.Clear();
+                    _correlationIDs.Clear();
                     _subscriptionRequests.Clear();
                     ThreadPool.QueueUserWorkItem(callBack);
                 }
@@ -752,14 +752,14 @@ namespace ApiV3DataAdaptor
                         _session.Cancel(_subscriptions[i]);
                     }
 
-                    for (int i = 0; i < _correlationID.Count; i++)
+                    for (int i = 0; i < _correlationIDs.Count; i++)
                     {
-                        _session.Cancel(_correlationID[i]);
+                        _session.Cancel(_correlationIDs[i]);
                     }
                 }
 
                 _subscriptions.Clear();
-                _correlationID.Clear();
+                _correlationIDs.Clear();
                 _subscriptionRequests.Clear();
             }
             catch (Exception e)
@@ -793,7 +793,7 @@ namespace ApiV3DataAdaptor
 
                 requestId = new CorrelationID(Guid.NewGuid());
                 lock (_locker)
-                    _correlationID.Add(requestId);
+                    _correlationIDs.Add(requestId);
                 request = requestType.CreateRequest(_session, arguments, requestId);
 
                 return this.GetResponse(requestType, requestId, request, null);
@@ -835,7 +835,7 @@ namespace ApiV3DataAdaptor
 
                 cId = new CorrelationID(Guid.NewGuid());
                 lock (_locker)
-                    _correlationID.Add(cId);
+                    _correlationIDs.Add(cId);
 
                 request = requestType.CreateRequest(_session, arguments, cId);
 

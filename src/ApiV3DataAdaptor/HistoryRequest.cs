@@ -10,7 +10,7 @@ namespace ApiV3DataAdaptor
     public class HistoryRequest : IApiV3Request
     {
         private int _numberOfReturnedSecurities;
-        private HistoryResponseData _responseArguments;
+        private HistoryResponseData _responseData;
         private bool _returnRelativeDate;
         private HistoryRequestArguments _historicalArguments;
         private readonly Dictionary<string, IFieldFormatter> _fieldsFormatMapper;
@@ -20,7 +20,7 @@ namespace ApiV3DataAdaptor
         private string _requestName = "HistoricalDataRequest";
         private string _responseName = "HistoricalDataResponse";
 
-        #region Symbol construnts for API calls
+        #region Symbol constants for API calls
         private static readonly Name SECURITY_DATA = new Name("securityData");
         private static readonly Name FIELD_ID = new Name("fieldId");
         private static readonly Name FIELD_EXCEPTIONS = new Name("fieldExceptions");
@@ -44,8 +44,8 @@ namespace ApiV3DataAdaptor
             _historicalArguments = arguments as HistoryRequestArguments;
             try
             {
-                List<RequestOverride> requestOverrridesVal = _historicalArguments.Overrides;
-                _responseArguments = new HistoryResponseData(arguments.Securities, arguments.Fields, arguments.State);
+                List<RequestOverride> requestOverrides = _historicalArguments.Overrides;
+                _responseData = new HistoryResponseData(arguments.Securities, arguments.Fields, arguments.State);
                 Service refdata = session.GetService(_serviceUri);
                 Request request = refdata.CreateRequest(_requestName);
 
@@ -100,11 +100,11 @@ namespace ApiV3DataAdaptor
                 //Append the overriders if exsit
                 if (arguments.Fields != null && arguments.Fields.Count != 0)
                 {
-                    for (int i = 0; i < requestOverrridesVal.Count; ++i)
+                    for (int i = 0; i < requestOverrides.Count; ++i)
                     {
                         Element fieldoverride = ovs.AppendElement();
-                        fieldoverride.SetElement(FIELD_ID, requestOverrridesVal[i].FieldId);
-                        fieldoverride.SetElement("value", requestOverrridesVal[i].OverrideValue);
+                        fieldoverride.SetElement(FIELD_ID, requestOverrides[i].FieldId);
+                        fieldoverride.SetElement("value", requestOverrides[i].OverrideValue);
                     }
                 }
                 //HistoryRequest 
@@ -177,7 +177,7 @@ namespace ApiV3DataAdaptor
                                 requestfailure.HasElement("category") ? requestfailure.GetElementAsString("category") : string.Empty,
                                 requestfailure.HasElement("subcategory") ? requestfailure.GetElementAsString("subcategory") : string.Empty,
                                 requestfailure.HasElement("message") ? requestfailure.GetElementAsString("message") : string.Empty);
-                            errorResponse.State = _responseArguments.State;
+                            errorResponse.State = _responseData.State;
                             throw new ResponseErrorException(errorResponse.ToString());
                         }
 
@@ -188,7 +188,7 @@ namespace ApiV3DataAdaptor
                         if (securities.HasElement(SECURITY_ERROR))
                         {
                             Element securityError = securities.GetElement(SECURITY_ERROR);
-                            _responseArguments.AddErrors(securityError.GetElementAsString(MESSAGE));
+                            _responseData.AddErrors(securityError.GetElementAsString(MESSAGE));
                         }
                         //check if there are any field errors
                         if (securities.HasElement(FIELD_EXCEPTIONS))
@@ -205,7 +205,7 @@ namespace ApiV3DataAdaptor
                                 var fieldId = fieldException.GetElementAsString(FIELD_ID);
                                 Element errorInfo = fieldException.GetElement(ERROR_INFO);
                                 var message = errorInfo.GetElementAsString(MESSAGE);
-                                _responseArguments.AddErrors(message);
+                                _responseData.AddErrors(message);
                                 hasFieldError = true;
                             }
                         }
@@ -221,7 +221,7 @@ namespace ApiV3DataAdaptor
                                         break;
                                     case "fieldData":
                                         //to used for column creation
-                                        object[] fieldsName = new object[_responseArguments.Fields.Count + 2];
+                                        object[] fieldsName = new object[_responseData.Fields.Count + 2];
 
                                         if (hasFieldError && security.NumValues == 0)
                                         {
@@ -229,14 +229,14 @@ namespace ApiV3DataAdaptor
                                         }
                                         else
                                         {
-                                            _responseArguments.AddColumn("");
+                                            _responseData.AddColumn("");
                                             int j = 1;
                                             DateTime tempdate = DateTime.Today;
 
                                             for (int pointData = 0; pointData < security.NumValues; pointData++)
                                             {
                                                 int k = 0;
-                                                object[] values = new object[_responseArguments.Fields.Count + 2];
+                                                object[] values = new object[_responseData.Fields.Count + 2];
                                                 Element point = security.GetValueAsElement(pointData);
 
                                                 Element itemDate = null;
@@ -248,11 +248,11 @@ namespace ApiV3DataAdaptor
                                                     if (point.HasElement(RELATIVE_DATE))
                                                     {
                                                         itemDate = point.GetElement(RELATIVE_DATE);
-                                                        _responseArguments.AddColumn(itemDate.GetValueAsString());
+                                                        _responseData.AddColumn(itemDate.GetValueAsString());
                                                     }
                                                     else
                                                     {
-                                                        _responseArguments.AddColumn("N.A");
+                                                        _responseData.AddColumn("N.A");
                                                     }
                                                 }
                                                 else
@@ -260,16 +260,16 @@ namespace ApiV3DataAdaptor
                                                     itemDate = point.GetElement("date");
                                                     if (DateTime.TryParse(itemDate.GetValueAsString(), out tempdate))
                                                     {
-                                                        _responseArguments.AddColumn(tempdate.ToShortDateString());
+                                                        _responseData.AddColumn(tempdate.ToShortDateString());
                                                     }
                                                     else
                                                     {
-                                                        _responseArguments.AddColumn(itemDate.GetValueAsString());
+                                                        _responseData.AddColumn(itemDate.GetValueAsString());
                                                     }
                                                 }
 
 
-                                                foreach (Field loadedField in _responseArguments.Fields)
+                                                foreach (Field loadedField in _responseData.Fields)
                                                 {
                                                     try
                                                     {
@@ -292,10 +292,10 @@ namespace ApiV3DataAdaptor
                                                                     row = tempRows[itemDate.Name.ToString().ToUpper().Trim()];
                                                                     //Get the display label of the given mnemonic
                                                                     var findTemp = new Field(itemDate.Name.ToString().ToUpper().Trim(), "", loadedField.Overrideable, loadedField.Overridden);
-                                                                    int location = _responseArguments.Fields.IndexOf(findTemp);
+                                                                    int location = _responseData.Fields.IndexOf(findTemp);
                                                                     if (location >= 0)
                                                                     {
-                                                                        row[0] = _responseArguments.Fields[location].DisplayLabel;
+                                                                        row[0] = _responseData.Fields[location].DisplayLabel;
                                                                         row[pointData + 1] = value;
                                                                         tempRows[itemDate.Name.ToString().ToUpper().Trim()] = row;
                                                                     }
@@ -316,14 +316,14 @@ namespace ApiV3DataAdaptor
 
                                                                 if (tempRows[itemDate.Name.ToString().ToUpper().Trim()][security.NumValues - 1] != null)
                                                                 {
-                                                                    if (_responseArguments.Rows == null)
+                                                                    if (_responseData.Rows == null)
                                                                     {
-                                                                        _responseArguments.AddRow(tempRows[itemDate.Name.ToString().ToUpper().Trim()]);
+                                                                        _responseData.AddRow(tempRows[itemDate.Name.ToString().ToUpper().Trim()]);
                                                                     }
 
-                                                                    else if (_responseArguments.Rows.Count < _responseArguments.Fields.Count)
+                                                                    else if (_responseData.Rows.Count < _responseData.Fields.Count)
                                                                     {
-                                                                        _responseArguments.AddRow(tempRows[itemDate.Name.ToString().ToUpper().Trim()]);
+                                                                        _responseData.AddRow(tempRows[itemDate.Name.ToString().ToUpper().Trim()]);
                                                                     }
                                                                 }
                                                             }
@@ -339,10 +339,10 @@ namespace ApiV3DataAdaptor
                                                                 row = tempRows[loadedField.Mnemonic.ToUpper().Trim()];
                                                                 //Get the display label of the given mnemonic
                                                                 var findTemp = new Field(loadedField.Mnemonic.ToUpper().Trim(), "", loadedField.Overrideable, loadedField.Overridden);
-                                                                int location = _responseArguments.Fields.IndexOf(findTemp);
+                                                                int location = _responseData.Fields.IndexOf(findTemp);
                                                                 if (location >= 0)
                                                                 {
-                                                                    row[0] = _responseArguments.Fields[location].DisplayLabel;
+                                                                    row[0] = _responseData.Fields[location].DisplayLabel;
                                                                     row[pointData + 1] = "N.A";
                                                                     tempRows[loadedField.Mnemonic.ToUpper().Trim()] = row;
                                                                 }
@@ -362,14 +362,14 @@ namespace ApiV3DataAdaptor
                                                             }
                                                             if (tempRows[loadedField.Mnemonic.ToUpper().Trim()][security.NumValues - 1] != null)
                                                             {
-                                                                if (_responseArguments.Rows == null)
+                                                                if (_responseData.Rows == null)
                                                                 {
-                                                                    _responseArguments.AddRow(tempRows[loadedField.Mnemonic.ToUpper().Trim()]);
+                                                                    _responseData.AddRow(tempRows[loadedField.Mnemonic.ToUpper().Trim()]);
                                                                 }
 
-                                                                else if (_responseArguments.Rows.Count < _responseArguments.Fields.Count)
+                                                                else if (_responseData.Rows.Count < _responseData.Fields.Count)
                                                                 {
-                                                                    _responseArguments.AddRow(tempRows[loadedField.Mnemonic.ToUpper().Trim()]);
+                                                                    _responseData.AddRow(tempRows[loadedField.Mnemonic.ToUpper().Trim()]);
                                                                 }
                                                             }
 
@@ -402,14 +402,14 @@ namespace ApiV3DataAdaptor
                 }
                 if (!hasFieldError & hasValidEID)
                 {
-                    _responseArguments.AddColumn(string.Empty);
-                    _responseArguments.AddColumn(string.Empty);
-                    for (int j = 0; j < _responseArguments.Fields.Count; j++)
+                    _responseData.AddColumn(string.Empty);
+                    _responseData.AddColumn(string.Empty);
+                    for (int j = 0; j < _responseData.Fields.Count; j++)
                     {
-                        _responseArguments.AddRow(new object[] { _responseArguments.Fields[j].DisplayLabel, "N.A" });
+                        _responseData.AddRow(new object[] { _responseData.Fields[j].DisplayLabel, "N.A" });
                     }
                 }
-                return _responseArguments;
+                return _responseData;
             }
             catch (ResponseErrorException ex)
             {
@@ -454,18 +454,18 @@ namespace ApiV3DataAdaptor
         }
         public void ReverseChronological()
         {
-            if (_responseArguments.Columns == null || _responseArguments.Rows == null)
+            if (_responseData.Columns == null || _responseData.Rows == null)
             {
                 return;
             }
-            _responseArguments.Columns.Reverse(1, _responseArguments.Columns.Count - 1);
+            _responseData.Columns.Reverse(1, _responseData.Columns.Count - 1);
             List<object> tempList = new List<object>();
 
-            for (int i = 0; i < _responseArguments.Rows.Count; i++)
+            for (int i = 0; i < _responseData.Rows.Count; i++)
             {
-                tempList = new List<object>(_responseArguments.Rows[i]);
+                tempList = new List<object>(_responseData.Rows[i]);
                 tempList.Reverse(1, tempList.Count - 1);
-                _responseArguments.Rows[i] = tempList.ToArray();
+                _responseData.Rows[i] = tempList.ToArray();
             }
         }
         #endregion

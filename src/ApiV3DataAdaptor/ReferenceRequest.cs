@@ -26,11 +26,11 @@ namespace ApiV3DataAdaptor
         private string _serviceUri = "//blp/refdata";
         private string _requestName = "ReferenceDataRequest";
         private string _responseName = "ReferenceDataResponse";
-        private ReferenceResponseData _responseArguments;
+        private ReferenceResponseData _responseData;
         private Dictionary<string, IFieldFormatter> _fieldsFormatMapper;
         private IFieldsFormatResolver _fieldsTypeResolver;
         private IBulkFieldsFormatResolver _bulkFieldsTypeResolver;
-        private bool _isAggregte;
+        private bool _isAggregate;
         private bool _ignoreSecurityErrors;
         private bool _hasBulkRows;
         public ReferenceRequest()
@@ -43,13 +43,13 @@ namespace ApiV3DataAdaptor
         public Request CreateRequest(Session session, IRequestArguments arguments, CorrelationID cId)
         {
             ReferenceRequestArguments requestArguments = arguments as ReferenceRequestArguments;
-            _isAggregte = requestArguments.IsAggregate;
+            _isAggregate = requestArguments.IsAggregate;
             _ignoreSecurityErrors = requestArguments.IgnoreSecurityErrors;
             try
             {
 
                 List<RequestOverride> overridesList = requestArguments.Overrides;
-                _responseArguments = new ReferenceResponseData(arguments.Securities, arguments.Fields, arguments.State);
+                _responseData = new ReferenceResponseData(arguments.Securities, arguments.Fields, arguments.State);
                 _hasBulkRows = false;
 
                 Service service = session.GetService(_serviceUri);
@@ -83,7 +83,7 @@ namespace ApiV3DataAdaptor
                     row = new object[requestArguments.Columns.Count];
                     row[0] = arguments.Fields[j].DynamicDisplayLabel;
                     row[1] = NA;
-                    _responseArguments.AddRow(row);
+                    _responseData.AddRow(row);
 
                     if (arguments.Fields[j].fieldType != TFieldFieldType.DateTime)
                     {
@@ -116,7 +116,7 @@ namespace ApiV3DataAdaptor
                 {
                     for (int i = 0; i < requestArguments.Columns.Count; ++i)
                     {
-                        _responseArguments.AddColumn(requestArguments.Columns[i] != null ? requestArguments.Columns[i].ToUpper() : requestArguments.Columns[i]);
+                        _responseData.AddColumn(requestArguments.Columns[i] != null ? requestArguments.Columns[i].ToUpper() : requestArguments.Columns[i]);
                     }
                 }
 
@@ -144,7 +144,7 @@ namespace ApiV3DataAdaptor
             ErrorResponse errorResponse = null;
             try
             {
-                if (_responseArguments == null) return null;
+                if (_responseData == null) return null;
 
                 foreach (Message msg in eventObj.GetMessages())
                 {
@@ -162,7 +162,7 @@ namespace ApiV3DataAdaptor
                         {
                             errorResponse = new ErrorResponse(responseError.HasElement("code") ? responseError.GetElementAsString("code") : string.Empty, responseError.HasElement("category") ? responseError.GetElementAsString("category") : string.Empty, responseError.HasElement("subcategory") ? responseError.GetElementAsString("subcategory") : string.Empty, responseError.HasElement("message") ? responseError.GetElementAsString("message") : string.Empty);
 
-                            errorResponse.State = _responseArguments.State;
+                            errorResponse.State = _responseData.State;
                             throw new ResponseErrorException(errorResponse.ToString());
                         }
 
@@ -176,10 +176,10 @@ namespace ApiV3DataAdaptor
                             bool hasSecError = false;
                             Element item = securities.GetValueAsElement(i);
                             Element fieldData = item.GetElement("fieldData");
-                            data = new object[_responseArguments.Columns.Count];
+                            data = new object[_responseData.Columns.Count];
                             _numberOfReturnedSecurities++;
                             int sequenceNumber = item.GetElementAsInt32("sequenceNumber");
-                            if (_responseArguments.Securities.Count <= sequenceNumber)
+                            if (_responseData.Securities.Count <= sequenceNumber)
                             {
                                 continue;
                             }
@@ -192,7 +192,7 @@ namespace ApiV3DataAdaptor
                                     Element fieldException = fieldExceptions.GetValueAsElement(j);
                                     string field = fieldException.GetElementAsString(FIELD_ID);
                                     string message = fieldException.GetElement(ERROR_INFO).GetElementAsString(MESSAGE);
-                                    _responseArguments.AddErrors(message);
+                                    _responseData.AddErrors(message);
                                 }
                             }
 
@@ -202,57 +202,57 @@ namespace ApiV3DataAdaptor
                                 if (!_ignoreSecurityErrors && item.HasElement(SECURITY_ERROR))
                                 {
                                     string errorMessage = item.GetElement(SECURITY_ERROR).GetElementAsString(MESSAGE);
-                                    _responseArguments.AddErrors(errorMessage);
-                                    return _responseArguments;
+                                    _responseData.AddErrors(errorMessage);
+                                    return _responseData;
                                 }
                             }
 
-                            foreach (Field field in _responseArguments.Fields)
+                            foreach (Field field in _responseData.Fields)
                             {
                                 string value = string.Empty;
                                 List<object[]> bulkValue = null;
                                 List<string> bulkHeaders = null;
-                                int security_Index = _responseArguments.Columns.IndexOf(item.GetElementAsString("security") != null ? item.GetElementAsString("security").ToUpper() : item.GetElementAsString("security"));
+                                int securityIndex = _responseData.Columns.IndexOf(item.GetElementAsString("security") != null ? item.GetElementAsString("security").ToUpper() : item.GetElementAsString("security"));
                                 if (fieldData.HasElement(field.Mnemonic.Trim()))
                                 {
-                                    Element FieldValue = fieldData.GetElement(field.Mnemonic.Trim());
+                                    Element fieldValue = fieldData.GetElement(field.Mnemonic.Trim());
 
-                                    if (FieldValue.IsArray)
+                                    if (fieldValue.IsArray)
                                     {
                                         value = "Bulk Data...";
                                         bulkHeaders = new List<string>();
 
-                                        bulkValue = processBulkData(field, item.GetElementAsString("security"), FieldValue, out bulkHeaders);
+                                        bulkValue = processBulkData(field, item.GetElementAsString("security"), fieldValue, out bulkHeaders);
                                     }
                                     else
                                     {
-                                        value = GetFormattedValue(field, FieldValue, -1);
+                                        value = GetFormattedValue(field, fieldValue, -1);
                                     }
 
-                                    int fieldIndex = _responseArguments.Fields.IndexOf(field);
-                                    data = _responseArguments.Rows.Count > fieldIndex ? _responseArguments.Rows[fieldIndex] : data;
+                                    int fieldIndex = _responseData.Fields.IndexOf(field);
+                                    data = _responseData.Rows.Count > fieldIndex ? _responseData.Rows[fieldIndex] : data;
 
                                     if (fieldIndex >= 0)
                                     {
                                         bool assignValue = true;
                                         if (bulkValue != null)
                                         {
-                                            if (_responseArguments.Fields.Count == 1)
+                                            if (_responseData.Fields.Count == 1)
                                             {
                                                 if (!_hasBulkRows)
                                                 {
-                                                    _responseArguments.Rows.Clear();
-                                                    _responseArguments.Columns.Clear();
+                                                    _responseData.Rows.Clear();
+                                                    _responseData.Columns.Clear();
                                                     _hasBulkRows = true;
                                                 }
-                                                if (bulkValue.Count > 0 && bulkValue[0] != null && _responseArguments.Columns.Count == 0)
+                                                if (bulkValue.Count > 0 && bulkValue[0] != null && _responseData.Columns.Count == 0)
                                                 {
                                                     for (int ij = 0; ij < bulkHeaders.Count; ij++)
                                                     {
-                                                        _responseArguments.AddColumn(bulkHeaders[ij]);
+                                                        _responseData.AddColumn(bulkHeaders[ij]);
                                                     }
                                                 }
-                                                _responseArguments.Rows.AddRange(bulkValue);
+                                                _responseData.Rows.AddRange(bulkValue);
                                                 assignValue = false;
                                             }
                                             else
@@ -260,9 +260,9 @@ namespace ApiV3DataAdaptor
                                                 data[1] = bulkValue;
                                             }
                                         }
-                                        else if (security_Index >= 0)
+                                        else if (securityIndex >= 0)
                                         {
-                                            data[security_Index] = value;
+                                            data[securityIndex] = value;
                                         }
                                         else
                                         {
@@ -271,31 +271,31 @@ namespace ApiV3DataAdaptor
 
                                         if (assignValue)
                                         {
-                                            _responseArguments.Rows[fieldIndex] = data;
+                                            _responseData.Rows[fieldIndex] = data;
                                         }
 
                                     }
                                 }
                                 else
                                 {
-                                    int fieldIndex = _responseArguments.Fields.IndexOf(field);
+                                    int fieldIndex = _responseData.Fields.IndexOf(field);
 
-                                    if (fieldIndex >= 0 && _responseArguments.Rows.Count > fieldIndex && !_hasBulkRows)
+                                    if (fieldIndex >= 0 && _responseData.Rows.Count > fieldIndex && !_hasBulkRows)
                                     {
-                                        data = _responseArguments.Rows[fieldIndex];
+                                        data = _responseData.Rows[fieldIndex];
 
                                         value = hasSecError ? null : NA;
 
-                                        if (security_Index >= 0)
+                                        if (securityIndex >= 0)
                                         {
-                                            data[security_Index] = value;
+                                            data[securityIndex] = value;
                                         }
                                         else
                                         {
                                             data[1] = value;
                                         }
 
-                                        _responseArguments.Rows[fieldIndex] = data;
+                                        _responseData.Rows[fieldIndex] = data;
 
                                     }
                                 }
@@ -304,7 +304,7 @@ namespace ApiV3DataAdaptor
                     }
                 }
 
-                return _responseArguments;
+                return _responseData;
             }
             catch (ResponseErrorException ex)
             {
@@ -377,7 +377,7 @@ namespace ApiV3DataAdaptor
                 _bulkData = new DataSet();
             }
 
-            if (_isAggregte)
+            if (_isAggregate)
             {
                 stringBuilder = new StringBuilder();
             }
@@ -438,13 +438,13 @@ namespace ApiV3DataAdaptor
                 }
             }
 
-            if (_responseArguments.Errors != null && _responseArguments.Errors.Count > 0 && data.NumValues == 0)
+            if (_responseData.Errors != null && _responseData.Errors.Count > 0 && data.NumValues == 0)
             {
                 bulkColumn.Add("");
                 rows.Add(new object[] { new RowDataValue() { Value = NA, CellType = CellType.None, Formula = NA, RowIndex = 0, ColumnIndex = 0 } });
             }
 
-            if (_isAggregte)
+            if (_isAggregate)
             {
                 for (int i = 0; i < rows.Count; i++)
                 {

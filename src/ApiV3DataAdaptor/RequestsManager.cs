@@ -6,20 +6,20 @@ namespace ApiV3DataAdaptor
 {
    public class RequestsManager
     {
-        private readonly Dictionary<CorrelationID, IApiV3Request> _reqeustManager;
+        private readonly Dictionary<CorrelationID, IApiV3Request> _requestManager;
         private object _locker = new object();
         public RequestsManager()
         {
-            _reqeustManager = new Dictionary<CorrelationID, IApiV3Request>();
+            _requestManager = new Dictionary<CorrelationID, IApiV3Request>();
         }
 
         public void Add(CorrelationID key, IApiV3Request value)
         {
             lock (_locker)
             {
-                if (!_reqeustManager.ContainsKey(key))
+                if (!_requestManager.ContainsKey(key))
                 {
-                    _reqeustManager.Add(key, value);
+                    _requestManager.Add(key, value);
                 }
             }
         }
@@ -28,7 +28,7 @@ namespace ApiV3DataAdaptor
         {
             lock (_locker)
             {
-                return _reqeustManager.ContainsKey(key);
+                return _requestManager.ContainsKey(key);
             }
         }
 
@@ -39,7 +39,7 @@ namespace ApiV3DataAdaptor
 
                 IApiV3Request value = null;
 
-                if (_reqeustManager.TryGetValue(key, out value))
+                if (_requestManager.TryGetValue(key, out value))
                 {
                     return value;
                 }
@@ -54,14 +54,14 @@ namespace ApiV3DataAdaptor
         {
             lock (_locker)
             {
-                if (_reqeustManager.ContainsKey(key))
+                if (_requestManager.ContainsKey(key))
                 {
-                    _reqeustManager[key] = value;
+                    _requestManager[key] = value;
                 }
                 else
                 {
 
-                    _reqeustManager.Add(key, value);
+                    _requestManager.Add(key, value);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace ApiV3DataAdaptor
         {
             lock (_locker)
             {
-                _reqeustManager.Clear();
+                _requestManager.Clear();
             }
         }
 
@@ -78,7 +78,7 @@ namespace ApiV3DataAdaptor
         {
             lock (_locker)
             {
-                _reqeustManager[cId].CreateRequest(session, arguments, cId);
+                _requestManager[cId].CreateRequest(session, arguments, cId);
             }
         }
 
@@ -86,7 +86,7 @@ namespace ApiV3DataAdaptor
         {
             get
             {
-                return _reqeustManager.Count;
+                return _requestManager.Count;
             }
         }
 
@@ -96,7 +96,7 @@ namespace ApiV3DataAdaptor
             {
                 lock (_locker)
                 {
-                    return new List<CorrelationID>(_reqeustManager.Keys);
+                    return new List<CorrelationID>(_requestManager.Keys);
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace ApiV3DataAdaptor
             {
                 lock (_locker)
                 {
-                    return new List<IApiV3Request>(_reqeustManager.Values);
+                    return new List<IApiV3Request>(_requestManager.Values);
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace ApiV3DataAdaptor
         private static readonly Name ERROR_INFO = new Name("errorInfo");
         private static readonly Name SECURITY_ERROR = new Name("securityError");
         private static readonly Name MESSAGE = new Name("message");
-        private SubscriptionResponseData _responseArguments;
+        private SubscriptionResponseData _responseData;
         private Dictionary<string, IFieldFormatter> _fieldsFormatMapper;
         private Dictionary<string, int> _securityToRowMapper;
         private GenericSyncDictionary<CorrelationID, FieldsLocator> _correlationIDToFieldsMapper;
@@ -53,7 +53,7 @@ namespace ApiV3DataAdaptor
                     List<string> fieldsList = new List<string>(arguments.Fields.Count);
                     if (_subscriptions.Count == 0)
                     {
-                        _responseArguments = new SubscriptionResponseData(arguments.Securities, arguments.Fields, arguments.State);
+                        _responseData = new SubscriptionResponseData(arguments.Securities, arguments.Fields, arguments.State);
                     }
 
                     for (int j = 0; j < arguments.Fields.Count; j++)
@@ -106,7 +106,7 @@ namespace ApiV3DataAdaptor
                         {
                             row = GetNaObjectArray(arguments.Fields.Count + 1);
                             row[0] = arguments.Securities[j].DisplayLabel;
-                            _responseArguments.AddRow(row);
+                            _responseData.AddRow(row);
                             fieldsLocator.Columns = 1;
 
                             if (arguments.Securities[j].CustomTopicValues != null)
@@ -122,16 +122,16 @@ namespace ApiV3DataAdaptor
                         }
                         else
                         {
-                            if (j < _responseArguments.Rows.Count)
+                            if (j < _responseData.Rows.Count)
                             {
-                                fieldsLocator.Columns = _responseArguments.Rows[j].Length;
-                                row = GetNaObjectArray(_responseArguments.Rows[j].Length + arguments.Fields.Count);
-                                Array.Copy(_responseArguments.Rows[j], row, _responseArguments.Rows[j].Length);
-                                _responseArguments.Rows[j] = row;
+                                fieldsLocator.Columns = _responseData.Rows[j].Length;
+                                row = GetNaObjectArray(_responseData.Rows[j].Length + arguments.Fields.Count);
+                                Array.Copy(_responseData.Rows[j], row, _responseData.Rows[j].Length);
+                                _responseData.Rows[j] = row;
 
                                 if (arguments.Securities[j].CustomTopicValues != null)
                                 {
-                                    _responseArguments.Rows[j][_responseArguments.Rows[j].Length - 1] = arguments.Securities[j].CustomTopicValues[0];
+                                    _responseData.Rows[j][_responseData.Rows[j].Length - 1] = arguments.Securities[j].CustomTopicValues[0];
                                 }
                             }
                         }
@@ -158,7 +158,7 @@ namespace ApiV3DataAdaptor
 
                     for (int j = 0; j < arguments.Fields.Count; j++)
                     {
-                        _responseArguments.AddColumn(arguments.Fields[j].DynamicMnemonic);
+                        _responseData.AddColumn(arguments.Fields[j].DynamicMnemonic);
                     }
 
                     Service service = session.GetService(_serviceUri);
@@ -198,7 +198,7 @@ namespace ApiV3DataAdaptor
 
                             errorResponse = new ErrorResponse(responseError.HasElement("code") ? responseError.GetElementAsString("code") : string.Empty, responseError.HasElement("category") ? responseError.GetElementAsString("category") : string.Empty, responseError.HasElement("subcategory") ? responseError.GetElementAsString("subcategory") : string.Empty, responseError.HasElement("message") ? responseError.GetElementAsString("message") : string.Empty);
 
-                            errorResponse.State = _responseArguments.State;
+                            errorResponse.State = _responseData.State;
                             throw new ResponseErrorException(errorResponse.ToString());
                         }
 
@@ -222,7 +222,7 @@ namespace ApiV3DataAdaptor
                                         value = msg.GetElementAsString(field);
                                     }
 
-                                    _responseArguments.Rows[securityIndex][i + fieldsLocator.Columns] = value;
+                                    _responseData.Rows[securityIndex][i + fieldsLocator.Columns] = value;
                                     cell.row = securityIndex;
                                     cell.col = i + fieldsLocator.Columns;
                                     cell.value = value;
@@ -240,8 +240,8 @@ namespace ApiV3DataAdaptor
                     return null;
                 }
 
-                _responseArguments.State = cells;
-                return _responseArguments;
+                _responseData.State = cells;
+                return _responseData;
             }
             catch (ResponseErrorException ex)
             {

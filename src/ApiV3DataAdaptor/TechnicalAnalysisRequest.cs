@@ -150,8 +150,8 @@ namespace ApiV3DataAdaptor
                     if (msg.MessageType.Equals(STUDY_RESPONSE))
                     {
                         isResponseProcessed = true;
-                        Element responceData = msg.GetElement(STUDY_DATA);
-                        ProcessHistoryResponse(responceData);
+                        Element responseData = msg.GetElement(STUDY_DATA);
+                        ProcessHistoryResponse(responseData);
                     }
                     else
                     {
@@ -510,11 +510,11 @@ namespace ApiV3DataAdaptor
             {
                 _technicalAnalysisResponseData.Columns.Clear();
             }
-            foreach (var ouputStudyFields in _technicalAnalysisArguments.OutputFields)
+            foreach (var outputStudyFields in _technicalAnalysisArguments.OutputFields)
             {
-                if (ouputStudyFields.show)
+                if (outputStudyFields.show)
                 {
-                    _technicalAnalysisResponseData.AddColumn(ouputStudyFields.name);
+                    _technicalAnalysisResponseData.AddColumn(outputStudyFields.name);
                 }
             }
         }

@@ -13,7 +13,7 @@ namespace ApiV3DataAdaptor.Metering
 		private const string OFFICE_TOOLS = "Office Tools";
 		private const string OT_VERSION = "OTVersion";
 		private static readonly string SEPARATOR = Path.DirectorySeparatorChar.ToString();
-		private const string DEFUALT_VERSION = "1.0.0";
+		private const string DEFAULT_VERSION = "1.0.0";
 
 		public static string OfficeToolsVersion
 		{
@@ -25,7 +25,7 @@ namespace ApiV3DataAdaptor.Metering
 				{
 					otVersion = officeTools.GetValue(OT_VERSION);
 				}
-		    	return (otVersion != null) ? otVersion.ToString() : DEFUALT_VERSION; 
+		    	return (otVersion != null) ? otVersion.ToString() : DEFAULT_VERSION; 
 			}
 		}
 
@@ -41,7 +41,7 @@ namespace ApiV3DataAdaptor.Metering
 					return FileVersionInfo.GetVersionInfo(rtdServerPath).FileVersion.Replace(",", ".").Replace(" ", String.Empty);
 				}
 
-				return DEFUALT_VERSION;
+				return DEFAULT_VERSION;
 			}
 		}
 	}

@@ -7,7 +7,7 @@ namespace ApiV3DataAdaptor
 	public class ReferenceResponse
 	{
 		private DataTable _data;
-		private HistoryResponseData _responseArguments;
+		private HistoryResponseData _responseData;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ReferenceResponse"/> class.
@@ -17,7 +17,7 @@ namespace ApiV3DataAdaptor
         public ReferenceResponse(DataTable data, HistoryResponseData responseArguments)
         {
             _data = data;
-            _responseArguments = responseArguments;
+            _responseData = responseArguments;
         }
 
 		/// <summary>
@@ -47,7 +47,7 @@ namespace ApiV3DataAdaptor
 		/// </value>
 		public HistoryResponseData ResponseData
         {
-			get { return _responseArguments; }
+			get { return _responseData; }
         }
 	}
 }

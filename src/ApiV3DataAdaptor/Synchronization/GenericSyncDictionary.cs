@@ -66,12 +66,12 @@ namespace ApiV3DataAdaptor
         {
             lock (_locker)
             {
-                TValue name;
-                name = null;
+                TValue value;
+                value = null;
 
-                if (_genericSyncDictionary.TryGetValue(key, out name))
+                if (_genericSyncDictionary.TryGetValue(key, out value))
                 {
-                    return name;
+                    return value;
                 }
                 else
                 {
