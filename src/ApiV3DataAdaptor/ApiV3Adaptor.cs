@@ -337,15 +337,13 @@ namespace ApiV3DataAdaptor
                 {
                     return false;
                 }
-                CorrelationID cID = new CorrelationID(Guid.NewGuid());
-
                 Request dataRequest = CreateMeteringRequest();
 
                 if(dataRequest == null)
                 {
                     return false;
                 }
-                cID = new CorrelationID(Guid.NewGuid());
+                CorrelationID cID = new CorrelationID(Guid.NewGuid());
                 lock (_locker)
                     _correlationIDs.Add(cID);
                 GetResponse(request, cID, dataRequest, tail);
@@ -614,9 +612,9 @@ namespace ApiV3DataAdaptor
                 {
                     try
                     {
-                        if (message.HasElement("exceptions"))
+                        if (message.HasElement(EXCEPTIONS))
                         {
-                            Element fieldExceptions = message.GetElement("exceptions");
+                            Element fieldExceptions = message.GetElement(EXCEPTIONS);
                             for (int i = 0; i < fieldExceptions.NumValues; ++i)
                             {
                                 Element fieldException = fieldExceptions.GetValueAsElement(i);

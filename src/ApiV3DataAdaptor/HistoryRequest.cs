@@ -117,9 +117,9 @@ namespace ApiV3DataAdaptor
                     request.Set("periodicitySelection", _historicalArguments.PeriodicitySelection.ToString());
                 }
 
-                if (!(String.IsNullOrEmpty(((HistoryRequestArguments)arguments).Currency)))
+                if (!String.IsNullOrEmpty(_historicalArguments.Currency))
                 {
-                    request.Set("currency", ((HistoryRequestArguments)arguments).Currency);
+                    request.Set("currency", _historicalArguments.Currency);
                 }
 
                 if ((String.IsNullOrEmpty(_historicalArguments.RelativeStartDate)))

@@ -206,7 +206,7 @@ namespace ApiV3DataAdaptor
         public void Subscribe(Session session)
         {
             for (int i = 0; i < _subscriptions.Count; i++)
-                session.Subscribe(_subscriptions[i] as IList<Subscription>);
+                session.Subscribe(_subscriptions[i]);
         }
 
         #endregion
@@ -223,7 +223,7 @@ namespace ApiV3DataAdaptor
                 options.Add(inputProperty.id + "=" + inputProperty.value);
             }
 
-            options.Add(PERIODICITY_SELECTION?.ToString() + "=" + _technicalAnalysisArguments.PeriodicitySelection.ToString());
+            options.Add(PERIODICITY_SELECTION.ToString() + "=" + _technicalAnalysisArguments.PeriodicitySelection.ToString());
 
             fields.Add(_technicalAnalysisArguments.Study);
 

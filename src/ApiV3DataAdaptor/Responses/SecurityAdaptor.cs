@@ -266,7 +266,7 @@ namespace ApiV3DataAdaptor
                     }
                     else
                     {
-                        if (value != null) _securityName = value.ToString();
+                        if (value != null) _securityName = value;
                     }
                 }
                   
